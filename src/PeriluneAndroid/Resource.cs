@@ -1,0 +1,6 @@
+namespace PeriluneAndroid
+{
+   public partial class Resource
+   {
+   }
+}
