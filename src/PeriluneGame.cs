@@ -523,7 +523,7 @@ public class PeriluneGame : Game
     {
         Matrix cameraRotationMatrix = Matrix.CreateLookAt(Vector3.Zero, _camera.LookDirection, _camera.UpDirection);
         _spriteBatch.Begin(SpriteSortMode.Deferred, null, null, null, null, null, null);
-        if (_settingsMenu.Parameters.StarScale != StarScaleSettingsValue.None)
+        if (_settingsMenu.Parameters.StarScale != StarScaleSettingsValue.Zero)
         {
             foreach (Star star in _world.StarDome.Stars.Where(s =>
                          Vector3.Dot(_camera.LookDirection, s.DomePosition) > 0))
@@ -827,7 +827,7 @@ public class PeriluneGame : Game
         _spriteBatch.DrawString(_readoutFont, speedString,
             new Vector2(GraphicsDevice.Viewport.Bounds.Width / 4f - _readoutFont.MeasureString(speedString).X * _pixelScale, 20 * _pixelScale), _readoutColour, 0,
             Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
-        if (_flightSetupMenu.Parameters.FuelLevelMode != FuelLevelMode.None)
+        if (_flightSetupMenu.Parameters.FuelLevelMode != FuelLevelMode.Unlimited)
         {
             string throttlePercentString = string.Format(CultureInfo.InvariantCulture, "{0}: {1} %",
                 Resources.descentAbbreviation, Math.Round(_lander.State.FuelPercent));
@@ -1087,13 +1087,13 @@ public class PeriluneGame : Game
             Globals.LinearInterpolate(250000, 0, _scoreParameters.MaxLateralSpeed / 5);
         // Fuel bonus is the average of both tanks times 50000 (Medium) or 100000. Half of each
         // tank in the higher mode gives 50000.
-        float scoreBase5 = (_flightSetupMenu.Parameters.FuelLevelMode == FuelLevelMode.None
+        float scoreBase5 = (_flightSetupMenu.Parameters.FuelLevelMode == FuelLevelMode.Unlimited
             ? 0
             : _flightSetupMenu.Parameters.FuelLevelMode == FuelLevelMode.Medium
                 ? 50000
                 : 100000) * (_lander.State.FuelPercent + _lander.State.RcsFuelPercent) / 200;
-        // Simple controls cost 10% of the total.
-        return (int)(((_flightSetupMenu.Parameters.ControlsMode == ControlsMode.Simple ? 0.9f : 1) *
+        // Easy controls cost 10% of the total.
+        return (int)(((_flightSetupMenu.Parameters.ControlsMode == ControlsMode.Easy ? 0.9f : 1) *
                       (scoreBase1 + scoreBase2 + scoreBase3 + scoreBase4 + scoreBase5)));
     }
 
@@ -1572,7 +1572,7 @@ public class PeriluneGame : Game
 
         foreach (InGameSoundEffectGroup soundEffectGroup in _voiceInGameSoundEffectGroups)
         {
-            soundEffectGroup.SetVolume(_settingsMenu.Parameters.VoiceVolume == VoiceVolumeSettingsValue.None
+            soundEffectGroup.SetVolume(_settingsMenu.Parameters.VoiceVolume == VoiceVolumeSettingsValue.Off
                 ? 0
                 : _settingsMenu.Parameters.VoiceVolume == VoiceVolumeSettingsValue.Low
                     ? 0.1f
@@ -1599,7 +1599,7 @@ public class PeriluneGame : Game
         _activeReplayFrame = 0;
         _resumeStateKeyframe = null;
         _starScaleFactor =
-            _settingsMenu.Parameters.StarScale == StarScaleSettingsValue.None ||
+            _settingsMenu.Parameters.StarScale == StarScaleSettingsValue.Zero ||
             _settingsMenu.Parameters.StarScale == StarScaleSettingsValue.One
                 ? 1
                 : _settingsMenu.Parameters.StarScale == StarScaleSettingsValue.Two
@@ -2149,8 +2149,8 @@ public class PeriluneGame : Game
                     _lander.State.RcsThrustPercents = new sbyte[3];
                 }
 
-                // With FuelLevelMode None, no fuel is consumed and the fuel readouts are hidden.
-                if (_flightSetupMenu.Parameters.FuelLevelMode != FuelLevelMode.None)
+                // With FuelLevelMode Unlimited, no fuel is consumed and the fuel readouts are hidden.
+                if (_flightSetupMenu.Parameters.FuelLevelMode != FuelLevelMode.Unlimited)
                 {
                     // At full thrust the descent tank lasts 120 s in Medium mode and 90 s
                     // otherwise: 100/120 percent per second times 1.0.
@@ -2246,10 +2246,10 @@ public class PeriluneGame : Game
                                                  ((3.24f * _lander.State.EngineThrustPercent / 100) *
                                                   _lander.State.Orientation.Up) + landingLegCompensationForce;
                     // RCS axis 0 drives rotation about local Y, axis 1 about X, and axis 2 about
-                    // −Z, each scaled to 0.1 rad/s² at 100% (0.15 in Simple mode). Easy mode
+                    // −Z, each scaled to 0.1 rad/s² at 100% (0.15 in Easy mode). Easy mode
                     // subtracts the angular velocity as damping.
                     Vector3 angularAcceleration = Vector3.Transform(
-                        (_flightSetupMenu.Parameters.ControlsMode == ControlsMode.Simple
+                        (_flightSetupMenu.Parameters.ControlsMode == ControlsMode.Easy
                             ? 0.15f
                             : 0.1f) *
                         new Vector3(_lander.State.RcsThrustPercents[1],

@@ -254,7 +254,7 @@ namespace PeriluneCore {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to XV.XXm/s.
+        ///   Looks up a localized string similar to Speed.
         /// </summary>
         internal static string speed {
             get {

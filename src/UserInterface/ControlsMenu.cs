@@ -182,7 +182,7 @@ namespace PeriluneCore.UserInterface
         {
             // Interface icons.
             spriteBatch.Draw(IconsTexture, new Vector2(_pauseRectangle.X + 8 * _pixelScale, _pauseRectangle.Y + 8 * _pixelScale), new Rectangle(0, 32, 32, 32), TextColour, 0.0f, Vector2.Zero, _pixelScale, SpriteEffects.None, 0.0f);
-            if (cameraMode == CameraMode.Internal || cameraMode == CameraMode.Spot || cameraMode == CameraMode.FixedExternal)
+            if (cameraMode == CameraMode.Onboard || cameraMode == CameraMode.Spot || cameraMode == CameraMode.FixedExternal)
             {
                 spriteBatch.Draw(IconsTexture, new Vector2(_toggleHudModeRectangle.X + 8 * _pixelScale, _toggleHudModeRectangle.Y + 8 * _pixelScale), new Rectangle(128, 32, 32, 32), TextColour, 0.0f, Vector2.Zero, _pixelScale, SpriteEffects.None, 0.0f);
             }
@@ -248,7 +248,7 @@ namespace PeriluneCore.UserInterface
             {
                 context = InteractionContext.Pause;
             }
-            else if ((cameraMode == CameraMode.Internal || cameraMode == CameraMode.Spot || cameraMode == CameraMode.FixedExternal) && _toggleHudModeRectangle.Contains(pressPosition.X, pressPosition.Y))
+            else if ((cameraMode == CameraMode.Onboard || cameraMode == CameraMode.Spot || cameraMode == CameraMode.FixedExternal) && _toggleHudModeRectangle.Contains(pressPosition.X, pressPosition.Y))
             {
                 context = InteractionContext.ToggleHudMode;
             }
@@ -327,7 +327,7 @@ namespace PeriluneCore.UserInterface
                         }
                         break;
                     case InteractionContext.ToggleHudMode:
-                        if ((cameraMode == CameraMode.Internal || cameraMode == CameraMode.Spot || cameraMode == CameraMode.FixedExternal) && _toggleHudModeRectangle.Contains(releasePosition.X, releasePosition.Y))
+                        if ((cameraMode == CameraMode.Onboard || cameraMode == CameraMode.Spot || cameraMode == CameraMode.FixedExternal) && _toggleHudModeRectangle.Contains(releasePosition.X, releasePosition.Y))
                         {
                             response = Enums.ControlsMenuResponse.ToggleHudMode;
                         }
