@@ -32,7 +32,8 @@ namespace Android.Preferences
         public static ISharedPreferences GetDefaultSharedPreferences(Context context)
         {
             return new FilePreferences(Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Perilune", "preferences"));
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+                "Perilune", "preferences"));
         }
 
         private class FilePreferences : ISharedPreferences, ISharedPreferencesEditor
