@@ -6,7 +6,6 @@
 
 using System.Reflection;
 using Android.Views;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 
 namespace Microsoft.Xna.Framework
@@ -14,11 +13,17 @@ namespace Microsoft.Xna.Framework
     public class AndroidGameActivity : Android.App.Activity
     {
         private const int TouchId = 1;
+        private const int LeftButton = 1;
 
         // DesktopGL does not feed TouchPanel; this is its own way in.
         private static readonly MethodInfo AddTouchEvent = typeof(TouchPanel).GetMethod("AddEvent",
             BindingFlags.NonPublic | BindingFlags.Static, null,
             new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null);
+
+        // SDL's mouse state of the game window (MonoGame's Mouse.GetState reads the global pointer,
+        // which does not follow a drag with the button held).
+        private static readonly System.Delegate GetWindowMouseState = (System.Delegate)typeof(Game).Assembly
+            .GetType("Sdl+Mouse").GetField("GetState").GetValue(null);
 
         public override void SetContentView(View view)
         {
@@ -30,7 +35,7 @@ namespace Microsoft.Xna.Framework
         private class Touchscreen : GameComponent
         {
             private bool _down;
-            private Point _position;
+            private Vector2 _position;
 
             public Touchscreen(Game game) : base(game)
             {
@@ -38,19 +43,20 @@ namespace Microsoft.Xna.Framework
 
             public override void Update(GameTime gameTime)
             {
-                var mouse = Mouse.GetState();
-                var pressed = mouse.LeftButton == ButtonState.Pressed;
+                var coordinates = new object[] { 0, 0 };
+                var pressed = (System.Convert.ToInt32(GetWindowMouseState.DynamicInvoke(coordinates)) & LeftButton) != 0;
+                var position = new Vector2((int)coordinates[0], (int)coordinates[1]);
                 if (pressed != _down)
                 {
-                    AddTouchEvent.Invoke(null, new object[] { TouchId, pressed ? TouchLocationState.Pressed : TouchLocationState.Released, mouse.Position.ToVector2() });
+                    AddTouchEvent.Invoke(null, new object[] { TouchId, pressed ? TouchLocationState.Pressed : TouchLocationState.Released, position });
                 }
-                else if (pressed && mouse.Position != _position)
+                else if (pressed && position != _position)
                 {
-                    AddTouchEvent.Invoke(null, new object[] { TouchId, TouchLocationState.Moved, mouse.Position.ToVector2() });
+                    AddTouchEvent.Invoke(null, new object[] { TouchId, TouchLocationState.Moved, position });
                 }
 
                 _down = pressed;
-                _position = mouse.Position;
+                _position = position;
             }
         }
     }
