@@ -75,7 +75,7 @@ namespace Android.Webkit
             }
 
             html = Regex.Replace(html, @"<(head|script|style)[\s\S]*?</\1>", "", RegexOptions.IgnoreCase);
-            html = Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</a>", "$2 <$1>");
+            html = Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>([\\s\\S]*?)</a>", "$2 [$1]");
             html = Regex.Replace(html, @"<(br|/p|/h\d|/li|/tr|/div)[^>]*>", "\n", RegexOptions.IgnoreCase);
             var text = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", ""));
             Console.WriteLine(string.Join("\n", text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0)));
