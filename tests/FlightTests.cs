@@ -96,18 +96,8 @@ public class FlightTests
 
     private bool MenuTextDrawnAtCentre()
     {
-        var pixels = _host.OnGameThread(() =>
-        {
-            _host.Game.RunOneFrame();
-            var data = new Color[_host.Game.GraphicsDevice.PresentationParameters.BackBufferWidth *
-                                 _host.Game.GraphicsDevice.PresentationParameters.BackBufferHeight];
-            _host.Game.GraphicsDevice.GetBackBufferData(data);
-            return data;
-        });
-        var width = _host.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
-        var height = pixels.Length / width;
-        return Enumerable.Range(height / 2 - 30, 60).Any(y =>
-            Enumerable.Range(width / 2 - 200, 400).Any(x => pixels[y * width + x] == Color.GreenYellow));
+        var viewport = _host.OnGameThread(() => _host.Game.GraphicsDevice.Viewport.Bounds);
+        return _host.Shows(Color.GreenYellow, new Rectangle(viewport.Center.X - 200, viewport.Center.Y - 30, 400, 60));
     }
 
     [Fact]

@@ -136,6 +136,29 @@ public sealed class GameHost : IDisposable
         WaitFrames(2);
     }
 
+    /// <summary>Draws a frame and reads it back: whether the colour shows inside the rectangle.</summary>
+    public bool Shows(Color colour, Rectangle area)
+    {
+        return OnGameThread(() =>
+        {
+            Game.RunOneFrame();
+            var width = Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+            var pixels = new Color[width * Game.GraphicsDevice.PresentationParameters.BackBufferHeight];
+            Game.GraphicsDevice.GetBackBufferData(pixels);
+            for (var y = area.Top; y < area.Bottom; y++)
+            {
+                for (var x = area.Left; x < area.Right; x++)
+                {
+                    if (pixels[y * width + x] == colour)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        });
+    }
+
     /// <summary>A private field of the game or of one of its parts.</summary>
     public static T Field<T>(object owner, string name)
     {

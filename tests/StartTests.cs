@@ -36,17 +36,7 @@ public class StartTests
 
         // The menu is drawn: its text colour shows inside the FLY! button.
         var fly = _host.Button("_mainMenu", "_flyRectangle");
-        var pixels = _host.OnGameThread(() =>
-        {
-            _host.Game.RunOneFrame();
-            var data = new Color[_host.Game.GraphicsDevice.PresentationParameters.BackBufferWidth *
-                                 _host.Game.GraphicsDevice.PresentationParameters.BackBufferHeight];
-            _host.Game.GraphicsDevice.GetBackBufferData(data);
-            return data;
-        });
-        var width = _host.Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
-        Assert.Contains(Enumerable.Range(fly.Top, fly.Height).SelectMany(y => Enumerable.Range(fly.Left, fly.Width).Select(x => pixels[y * width + x])),
-            c => c == Color.GreenYellow);
+        Assert.True(_host.Shows(Color.GreenYellow, fly));
     }
 
     [Fact]
