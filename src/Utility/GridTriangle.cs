@@ -10,15 +10,15 @@ namespace PeriluneCore.Utility
       // Lets a point on an edge count as inside despite rounding.
       private const float EdgeTolerance = 1e-5f;
 
-      public Vector3 A { get; set; }
-      public Vector3 B { get; set; }
-      public Vector3 C { get; set; }
+      private readonly Vector3 _a;
+      private readonly Vector3 _b;
+      private readonly Vector3 _c;
 
       public GridTriangle(Vector3 a, Vector3 b, Vector3 c)
       {
-         A = a;
-         B = b;
-         C = c;
+         _a = a;
+         _b = b;
+         _c = c;
       }
 
       /// <summary>
@@ -27,9 +27,9 @@ namespace PeriluneCore.Utility
       /// </summary>
       public float? GetBarycentricHeight(Vector3 p)
       {
-         float determinant = (B.Z - C.Z) * (A.X - C.X) + (C.X - B.X) * (A.Z - C.Z);
-         float weightA = ((B.Z - C.Z) * (p.X - C.X) + (C.X - B.X) * (p.Z - C.Z)) / determinant;
-         float weightB = ((C.Z - A.Z) * (p.X - C.X) + (A.X - C.X) * (p.Z - C.Z)) / determinant;
+         float determinant = (_b.Z - _c.Z) * (_a.X - _c.X) + (_c.X - _b.X) * (_a.Z - _c.Z);
+         float weightA = ((_b.Z - _c.Z) * (p.X - _c.X) + (_c.X - _b.X) * (p.Z - _c.Z)) / determinant;
+         float weightB = ((_c.Z - _a.Z) * (p.X - _c.X) + (_a.X - _c.X) * (p.Z - _c.Z)) / determinant;
          float weightC = 1.0f - weightA - weightB;
 
          if (weightA < -EdgeTolerance || weightB < -EdgeTolerance || weightC < -EdgeTolerance)
@@ -37,7 +37,7 @@ namespace PeriluneCore.Utility
             return null;
          }
 
-         return weightA * A.Y + weightB * B.Y + weightC * C.Y;
+         return weightA * _a.Y + weightB * _b.Y + weightC * _c.Y;
       }
    }
 }

@@ -78,12 +78,11 @@ namespace Android.Content
 {
     public class Intent
     {
-        public string Action { get; }
         public Android.Net.Uri Data { get; }
 
+        // Only viewing a URI is asked for, so the action is not kept.
         public Intent(string action, Android.Net.Uri uri)
         {
-            Action = action;
             Data = uri;
         }
     }
