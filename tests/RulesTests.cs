@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using PeriluneCore.Craft;
 using PeriluneCore.Environment;
 using PeriluneCore.Utility;
+using PeriluneCore.Utility.Enums;
 using Xunit;
 
 namespace Perilune.Tests;
@@ -94,5 +95,18 @@ public class RulesTests
         Assert.Equal(0f, Vector3.Dot(orientation.Right, orientation.Up), 4);
         Assert.Equal(Vector3.Zero, orientation.Translation);
         Assert.Equal(1f, orientation.M44);
+    }
+
+    [Fact]
+    public void ANewCameraViewsTheSpotAndFreeFlightModesBeforeTheirDistanceAndFieldOfViewAreSet()
+    {
+        var camera = new Camera { AspectRatio = 1.5f, Mode = CameraMode.Spot };
+        camera.Update(new Vector3(0, 100, 0), Matrix.Identity);
+        Assert.Equal(new Vector3(0, 100, 10), camera.Position);
+        Assert.Equal(-Vector3.UnitZ, camera.LookDirection);
+
+        camera.Mode = CameraMode.FreeFlight;
+        camera.Update(Vector3.Zero, Matrix.Identity);
+        Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60), 1.5f, 1, 10000), camera.ProjectionMatrix);
     }
 }

@@ -15,7 +15,7 @@ namespace PeriluneCore.Environment
 
 		/// <summary>
 		/// Central differences half a unit either side, with a fixed Y component before
-		/// normalising. Flat ground gives (0, 2, 0), which normalises to (0, 1, 0).
+		/// normalising. The samples lie one unit apart, so Y is 1, and flat ground gives (0, 1, 0).
 		/// </summary>
 		public Vector3 GetNormalFromFiniteOffset(float x, float z)
 		{
@@ -25,7 +25,7 @@ namespace PeriluneCore.Environment
 			var heightZNegative = GetHeight(x, z - NormalSampleOffset);
 			var heightZPositive = GetHeight(x, z + NormalSampleOffset);
 
-			return Vector3.Normalize(new Vector3(heightXNegative - heightXPositive, 2.0f, heightZNegative - heightZPositive));
+			return Vector3.Normalize(new Vector3(heightXNegative - heightXPositive, 1.0f, heightZNegative - heightZPositive));
 		}
 
 		public Vector3 GetNormalFromFiniteOffset(Vector3 location)

@@ -179,6 +179,7 @@ namespace PeriluneCore.Environment
 		public static void CalculateIndexData(GraphicsDevice graphicsDevice)
 		{
 			_indices = CalculateIndices();
+			IndexBuffer?.Dispose();
 			IndexBuffer = CreateIndexBuffer(graphicsDevice, _indices);
 		}
 

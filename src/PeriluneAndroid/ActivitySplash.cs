@@ -25,8 +25,9 @@ namespace PeriluneAndroid
          base.OnCreate(savedInstanceState);
 
          // The main activity is single task, so launching again reuses the existing game instead
-         // of starting a second one.
+         // of starting a second one. The splash then finishes, so back leaves the app.
          this.StartActivity(typeof(ActivityMain));
+         this.Finish();
       }
    }
 }

@@ -474,7 +474,7 @@ namespace PeriluneCore.UserInterface
                                 // are dropped, and only the header and map interactions survive.
                                 // That keeps a slider drag from going on changing a value after
                                 // its page is gone.
-                                _activeInteractions.RemoveAll(i => i.Context != InteractionContext.Back && i.Context != InteractionContext.Randomise && i.Context != InteractionContext.BeginFlight && i.Context != InteractionContext.LandingSite && i.Context != InteractionContext.Lander && i.Context != InteractionContext.Sun);
+                                _activeInteractions.RemoveAll(i => i.Context != InteractionContext.Back && i.Context != InteractionContext.Randomise && i.Context != InteractionContext.BeginFlight && i.Context != InteractionContext.TargetEnabled && i.Context != InteractionContext.LandingSite && i.Context != InteractionContext.Lander && i.Context != InteractionContext.Sun);
                             }
                             break;
 
@@ -483,7 +483,7 @@ namespace PeriluneCore.UserInterface
                             {
                                 _selectedPage++;
 
-                                _activeInteractions.RemoveAll(i => i.Context != InteractionContext.Back && i.Context != InteractionContext.Randomise && i.Context != InteractionContext.BeginFlight && i.Context != InteractionContext.LandingSite && i.Context != InteractionContext.Lander && i.Context != InteractionContext.Sun);
+                                _activeInteractions.RemoveAll(i => i.Context != InteractionContext.Back && i.Context != InteractionContext.Randomise && i.Context != InteractionContext.BeginFlight && i.Context != InteractionContext.TargetEnabled && i.Context != InteractionContext.LandingSite && i.Context != InteractionContext.Lander && i.Context != InteractionContext.Sun);
                             }
                             break;
 

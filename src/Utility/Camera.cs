@@ -23,13 +23,13 @@ namespace PeriluneCore.Utility
          /// </summary>
          private const float EvaAstronautHeight = 1.85f;
 
-         private float _spotDistance;
+         private float _spotDistance = 10.0f;
          private float _spotAltitudeAngle;
 
          private float _onboardAltitudeAngle;
 
          private float _freeFlightAltitudeAngle;
-         private float _freeFlightFieldOfView;
+         private float _freeFlightFieldOfView = 60.0f;
 
          private float _evaAltitudeAngle;
 

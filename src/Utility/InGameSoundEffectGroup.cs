@@ -46,6 +46,10 @@ namespace PeriluneCore.Utility
          public void Initialise()
          {
             // In case the method has previously been called
+            foreach(SoundEffectInstance soundEffectInstance in SoundEffectInstances)
+            {
+               soundEffectInstance.Dispose();
+            }
             SoundEffectInstances.Clear();
 
             foreach(SoundEffect soundEffect in _soundEffects)
