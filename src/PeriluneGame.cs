@@ -1918,7 +1918,7 @@ public class PeriluneGame : Game
                             sbyte[] targetRcsThrusterStates = new sbyte[3];
                             if (!_registeredSuccessfulLanding)
                             {
-                                switch (_controlsMenu.RudderTrottleQuadrant)
+                                switch (_controlsMenu.RudderThrottleQuadrant)
                                 {
                                     case 0:
                                         _lander.State.EngineThrustPercent += 1;
@@ -2006,12 +2006,12 @@ public class PeriluneGame : Game
                             {
                                 // An EVA hop starts only when the point is nearly at rest, so
                                 // holding the control cannot chain hops in mid-air.
-                                if (_controlsMenu.RudderTrottleQuadrant != null &&
+                                if (_controlsMenu.RudderThrottleQuadrant != null &&
                                     _camera.EvaReferencePointVelocity.Length() < 0.1f)
                                 {
                                     Vector2 lookDirection = Vector2.Normalize(
                                         new Vector2(_camera.LookDirection.X, _camera.LookDirection.Z));
-                                    switch (_controlsMenu.RudderTrottleQuadrant)
+                                    switch (_controlsMenu.RudderThrottleQuadrant)
                                     {
                                         case 0:
                                             // Hops go at 5 m/s, at 45 degrees upward, along the

@@ -68,7 +68,7 @@ namespace PeriluneCore.UserInterface
 
         public Texture2D IconsTexture { get; set; }
 
-        public int? RudderTrottleQuadrant { get; set; }
+        public int? RudderThrottleQuadrant { get; set; }
 
         public int? StickOctant { get; set; }
 
@@ -164,7 +164,7 @@ namespace PeriluneCore.UserInterface
         {
             _activeInteractions.Clear();
 
-            RudderTrottleQuadrant = null;
+            RudderThrottleQuadrant = null;
             StickOctant = null;
 
             ZoomPadDelta = 0.0f;
@@ -201,7 +201,7 @@ namespace PeriluneCore.UserInterface
 
             // Rudder/throttle joystick.
             var rudderThrottleOffset = Vector2.Zero;
-            if (RudderTrottleQuadrant is int rudderThrottleQuadrant)
+            if (RudderThrottleQuadrant is int rudderThrottleQuadrant)
             {
                 // Quadrant index times 90 degrees, measured clockwise from up. The sprite is
                 // shifted 20 scaled pixels toward that direction to show the deflection.
@@ -368,7 +368,7 @@ namespace PeriluneCore.UserInterface
                     case InteractionContext.RudderThrottle:
                         if (!replayActive)
                         {
-                            RudderTrottleQuadrant = null;
+                            RudderThrottleQuadrant = null;
                         }
                         break;
                     case InteractionContext.Stick:
@@ -459,11 +459,11 @@ namespace PeriluneCore.UserInterface
                                 // (up-left) gives floor(2π / (π/2)) = 4, and % 4 folds it back to
                                 // 0 (up). The modulo is needed for anything within π/4 of a full
                                 // turn.
-                                RudderTrottleQuadrant = (int)Math.Floor((rudderThrottleAngle + Math.PI / 4.0) / (Math.PI / 2.0)) % 4;
+                                RudderThrottleQuadrant = (int)Math.Floor((rudderThrottleAngle + Math.PI / 4.0) / (Math.PI / 2.0)) % 4;
                             }
                             else
                             {
-                                RudderTrottleQuadrant = null;
+                                RudderThrottleQuadrant = null;
                             }
                         }
                         break;
