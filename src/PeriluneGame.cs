@@ -589,9 +589,9 @@ public class PeriluneGame : Game
         Effect spacecraftEffect = _settingsMenu.Parameters.SpacecraftDetail == SpacecraftDetailSettingsValue.Low
             ? _spacecraftLowEffect
             : _spacecraftHighEffect;
-        foreach (ModelMesh modelMesh1 in _lander.Model.Meshes)
+        foreach (ModelMesh modelMesh in _lander.Model.Meshes)
         {
-            foreach (ModelMeshPart modelMeshPart in modelMesh1.MeshParts)
+            foreach (ModelMeshPart modelMeshPart in modelMesh.MeshParts)
             {
                 modelMeshPart.Effect = spacecraftEffect;
             }
@@ -782,7 +782,7 @@ public class PeriluneGame : Game
                 new Vector2(16, 16), _pixelScale, SpriteEffects.None, 0);
             // The roll angle comes from the local left and up axes' vertical parts. It rotates the
             // pitch ladder and its labels.
-            float headingAngle = (float)Math.Atan2(_lander.State.Orientation.Left.Y, _lander.State.Orientation.Up.Y);
+            float rollAngle = (float)Math.Atan2(_lander.State.Orientation.Left.Y, _lander.State.Orientation.Up.Y);
             Matrix headingRotationMatrix = Matrix.CreateLookAt(Vector3.Zero, _lander.State.Orientation.Forward,
                 _lander.State.Orientation.Up);
             Vector3 flatForwardDirection =
@@ -800,18 +800,18 @@ public class PeriluneGame : Game
                     flatForwardDirection.Z * (float)Math.Cos(pitchAngleRadians));
                 Vector3 screenSpaceIndicator = GraphicsDevice.Viewport.Project(headingIndicatorDirection,
                     _camera.ProjectionMatrix, headingRotationMatrix, Matrix.Identity);
-                DrawLine(new Vector2(screenSpaceIndicator.X, screenSpaceIndicator.Y), -headingAngle,
+                DrawLine(new Vector2(screenSpaceIndicator.X, screenSpaceIndicator.Y), -rollAngle,
                     (int)(lineLength * _pixelScale), (int)(2 * _pixelScale));
                 if (pitchAngle != 0)
                 {
                     string pitchString = string.Format(CultureInfo.InvariantCulture, "{0}{1}",
                         pitchAngle > 0 ? "+" : string.Empty, pitchAngle);
                     Vector2 stringPosition = new Vector2(
-                        screenSpaceIndicator.X + (float)((lineLength / 2 + 10) * _pixelScale * Math.Cos(headingAngle)),
-                        screenSpaceIndicator.Y - (float)((lineLength / 2 + 10) * _pixelScale * Math.Sin(headingAngle)));
+                        screenSpaceIndicator.X + (float)((lineLength / 2 + 10) * _pixelScale * Math.Cos(rollAngle)),
+                        screenSpaceIndicator.Y - (float)((lineLength / 2 + 10) * _pixelScale * Math.Sin(rollAngle)));
                     _spriteBatch.DrawString(_readoutFont, pitchString, stringPosition,
                         _readoutColour,
-                        -headingAngle,
+                        -rollAngle,
                         new Vector2(0, (_readoutFont.MeasureString(pitchString).Y / 2) - 2), _pixelScale,
                         SpriteEffects.None, 0);
                 }
@@ -829,11 +829,11 @@ public class PeriluneGame : Game
             Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
         if (_flightSetupMenu.Parameters.FuelLevelMode != FuelLevelMode.Unlimited)
         {
-            string throttlePercentString = string.Format(CultureInfo.InvariantCulture, "{0}: {1} %",
+            string fuelPercentString = string.Format(CultureInfo.InvariantCulture, "{0}: {1} %",
                 Resources.descentAbbreviation, Math.Round(_lander.State.FuelPercent));
-            _spriteBatch.DrawString(_readoutFont, throttlePercentString,
+            _spriteBatch.DrawString(_readoutFont, fuelPercentString,
                 new Vector2(
-                    GraphicsDevice.Viewport.Bounds.Width / 4f - _readoutFont.MeasureString(throttlePercentString).X * _pixelScale, 40 * _pixelScale),
+                    GraphicsDevice.Viewport.Bounds.Width / 4f - _readoutFont.MeasureString(fuelPercentString).X * _pixelScale, 40 * _pixelScale),
                 _readoutColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
             string rcsFuelPercentString = string.Format(CultureInfo.InvariantCulture, "{0}: {1} %",
                 Resources.reactionControlSystemAbbreviation, Math.Round(_lander.State.RcsFuelPercent));
@@ -1037,17 +1037,16 @@ public class PeriluneGame : Game
 
     private void RequestInGameSoundEffectGroup(InGameSoundEffectGroupID id)
     {
-        bool allowTrigger = false;
+        bool suppressTrigger = false;
         // A voice callout is dropped, not queued, while any voice instance is still playing. A
         // callout crossed during another callout is never heard. Non-voice groups always reach
         // RequestTrigger.
         if (_voiceInGameSoundEffectGroups.Any(g => g.ID == id) && IsVoiceSoundPlaying())
         {
-            allowTrigger = true;
+            suppressTrigger = true;
         }
 
-        // allowTrigger being true here means the request is suppressed.
-        if (!allowTrigger)
+        if (!suppressTrigger)
         {
             _allInGameSoundEffectGroups.First(g => g.ID == id).RequestTrigger();
         }
@@ -1070,31 +1069,31 @@ public class PeriluneGame : Game
     /// </summary>
     private int CalculateScore()
     {
-        float scoreBase1 =
+        float legForceScore =
             Globals.LinearInterpolate(250000, 0, (_scoreParameters.MaxLegForce - 0.5f) / (15 - 0.5f));
         // Without a target, the second part rewards uprightness: 0 at a 0.95 up-dot and 250000
         // when level. With a target, it falls from 250000 at the centre to 0 at the site radius.
-        float scoreBase2 = _world.LandingSite == null
+        float uprightOrTargetScore = _world.LandingSite == null
             ? Globals.LinearInterpolate(0, 250000,
                 (Vector3.Dot(_lander.State.Orientation.Up, Vector3.UnitY) - 0.95f) / (1 - 0.95f))
             : Globals.LinearInterpolate(250000, 0,
                 new Vector2(_lander.State.Position.X - _world.LandingSite.Position.X,
                     _lander.State.Position.Z - _world.LandingSite.Position.Z).Length() /
                 _world.LandingSite.Radius);
-        float scoreBase3 =
+        float verticalSpeedScore =
             Globals.LinearInterpolate(250000, 0, (_scoreParameters.MaxVerticalSpeed - 0.1f) / (5 - 0.1f));
-        float scoreBase4 =
+        float lateralSpeedScore =
             Globals.LinearInterpolate(250000, 0, _scoreParameters.MaxLateralSpeed / 5);
         // Fuel bonus is the average of both tanks times 50000 (Medium) or 100000. Half of each
         // tank in the higher mode gives 50000.
-        float scoreBase5 = (_flightSetupMenu.Parameters.FuelLevelMode == FuelLevelMode.Unlimited
+        float fuelScore = (_flightSetupMenu.Parameters.FuelLevelMode == FuelLevelMode.Unlimited
             ? 0
             : _flightSetupMenu.Parameters.FuelLevelMode == FuelLevelMode.Medium
                 ? 50000
                 : 100000) * (_lander.State.FuelPercent + _lander.State.RcsFuelPercent) / 200;
         // Easy controls cost 10% of the total.
         return (int)(((_flightSetupMenu.Parameters.ControlsMode == ControlsMode.Easy ? 0.9f : 1) *
-                      (scoreBase1 + scoreBase2 + scoreBase3 + scoreBase4 + scoreBase5)));
+                      (legForceScore + uprightOrTargetScore + verticalSpeedScore + lateralSpeedScore + fuelScore)));
     }
 
     /// <summary>
@@ -1464,14 +1463,14 @@ public class PeriluneGame : Game
                     ? 48
                     : 64;
         TerrainChunk.CalculateIndexData(GraphicsDevice);
-        NoiseProvider noiseProvider1 = new NoiseProvider(
+        NoiseProvider mainNoiseProvider = new NoiseProvider(
             _flightSetupMenu.Parameters.WorldSeed, 4, 0.2f, 200);
-        NoiseProvider noiseProvider2 = new NoiseProvider(
+        NoiseProvider modulationNoiseProvider = new NoiseProvider(
             _flightSetupMenu.Parameters.WorldSeed + 1, 2, 0.2f, 600);
-        NoiseProvider noiseProvider3 = new NoiseProvider(
+        NoiseProvider craterNoiseProvider = new NoiseProvider(
             _flightSetupMenu.Parameters.WorldSeed + 2, 2, 0.2f, 200);
         _moonHeightProvider = new MoonHeightProvider(
-            noiseProvider1, noiseProvider2, noiseProvider3);
+            mainNoiseProvider, modulationNoiseProvider, craterNoiseProvider);
         // The site position, radius and rocks come from this seeded Random, so the same WorldSeed
         // gives the same site. Its draw order must not change, or existing seeds will lay out
         // differently.
@@ -1510,7 +1509,7 @@ public class PeriluneGame : Game
 
         // Initial pitch rises linearly with speed: 0 degrees at 20 m/s and 50 degrees at 100 m/s.
         // At 60 m/s it is 25 degrees.
-        float landerAndle = MathHelper.ToRadians(Globals.LinearInterpolate(0, 50,
+        float landerPitchAngle = MathHelper.ToRadians(Globals.LinearInterpolate(0, 50,
             (_flightSetupMenu.Parameters.LanderSpeed - 20f) / (100f - 20f)));
         // The lander starts 3500 m from the origin on its azimuth, with velocity pointing back
         // toward the origin.
@@ -1522,7 +1521,7 @@ public class PeriluneGame : Game
             (float)-Math.Sin(_flightSetupMenu.Parameters.LanderAzimuthAngle), 0,
             (float)-Math.Cos(_flightSetupMenu.Parameters.LanderAzimuthAngle));
         _lander.State.Orientation = Matrix.CreateFromYawPitchRoll(_flightSetupMenu.Parameters.LanderAzimuthAngle,
-            landerAndle, 0);
+            landerPitchAngle, 0);
         _lander.State.AngularVelocity = Vector3.Zero;
         _lander.State.EngineThrustPercent = 50;
         // Three RCS axes (yaw, pitch, roll), each a signed percentage from −100 to 100.
@@ -2175,11 +2174,11 @@ public class PeriluneGame : Game
                     // Compression is reset each frame, so a leg off the ground is drawn fully
                     // extended.
                     landingLeg.CompressionValue = 0;
-                    Vector3 contactPointWorldSpace =
+                    Vector3 contactPointOffset =
                         Vector3.Transform(landingLeg.ContactPoint, _lander.State.Orientation);
-                    Vector3 contactPointWorld = _lander.State.Position + contactPointWorldSpace;
+                    Vector3 contactPointWorld = _lander.State.Position + contactPointOffset;
                     float groundDistance =
-                        (_world.GetGridHeight(contactPointWorld) + 0) -
+                        _world.GetGridHeight(contactPointWorld) -
                         contactPointWorld.Y;
                     if (groundDistance >= 0)
                     {
@@ -2188,14 +2187,14 @@ public class PeriluneGame : Game
                         // Contact-point velocity includes the rotation term ω × r, so a lander
                         // that is rocking loads its legs unevenly.
                         Vector3 localVelocity = _lander.State.Velocity +
-                                                Vector3.Cross(_lander.State.AngularVelocity, contactPointWorldSpace);
+                                                Vector3.Cross(_lander.State.AngularVelocity, contactPointOffset);
                         // Each leg in contact acts as a spring (20 per metre of penetration along
                         // the surface normal) plus a damper (1.5 times the contact-point
                         // velocity). The damper uses the full local velocity, so it also resists
                         // sliding.
-                        Vector3 normalValue = 20 * surfaceNormal * groundDistance - 1.5f * localVelocity;
-                        landingLegCompensationForce += normalValue;
-                        landingLegCompensationTorque += Vector3.Cross(contactPointWorldSpace, normalValue);
+                        Vector3 legForce = 20 * surfaceNormal * groundDistance - 1.5f * localVelocity;
+                        landingLegCompensationForce += legForce;
+                        landingLegCompensationTorque += Vector3.Cross(contactPointOffset, legForce);
                         // Visual compression is penetration projected onto the leg's compression
                         // axis, held between 0 and 0.9.
                         landingLeg.CompressionValue = Globals.Clamp(groundDistance *
@@ -2217,7 +2216,7 @@ public class PeriluneGame : Game
                             if (normalVelocity < 0)
                             {
                                 _scoreParameters.MaxLegForce =
-                                    Math.Max(_scoreParameters.MaxLegForce, normalValue.Length());
+                                    Math.Max(_scoreParameters.MaxLegForce, legForce.Length());
                                 _scoreParameters.MaxVerticalSpeed =
                                     Math.Max(_scoreParameters.MaxVerticalSpeed, Math.Abs(normalVelocity));
                                 float localVelocityLength = localVelocity.Length();
