@@ -45,19 +45,19 @@ namespace PeriluneAndroid
       /// </summary>
       private void OnSettingChanged(object sender, EventArgs e)
       {
-         if (e is SettingChangedEventArgs SettingChangedEventArgs)
+         if (e is SettingChangedEventArgs settingChangedEventArgs)
          {
-            ISharedPreferencesEditor SharedPreferencesEditor = PreferenceManager.GetDefaultSharedPreferences(this).Edit();
+            ISharedPreferencesEditor sharedPreferencesEditor = PreferenceManager.GetDefaultSharedPreferences(this).Edit();
 
-            SharedPreferencesEditor.PutInt(SpacecraftDetailPreferencesKey, (int)SettingChangedEventArgs.Parameters.SpacecraftDetail);
-            SharedPreferencesEditor.PutInt(TerrainDetailPreferencesKey, (int)SettingChangedEventArgs.Parameters.TerrainDetail);
-            SharedPreferencesEditor.PutInt(TerrainResolutionPreferencesKey, (int)SettingChangedEventArgs.Parameters.TerrainResolution);
-            SharedPreferencesEditor.PutInt(TouchSensitivityPreferencesKey, (int)SettingChangedEventArgs.Parameters.TouchSensitivity);
-            SharedPreferencesEditor.PutInt(VoiceVolumePreferencesKey, (int)SettingChangedEventArgs.Parameters.VoiceVolume);
-            SharedPreferencesEditor.PutInt(StarScalePreferencesKey, (int)SettingChangedEventArgs.Parameters.StarScale);
+            sharedPreferencesEditor.PutInt(SpacecraftDetailPreferencesKey, (int)settingChangedEventArgs.Parameters.SpacecraftDetail);
+            sharedPreferencesEditor.PutInt(TerrainDetailPreferencesKey, (int)settingChangedEventArgs.Parameters.TerrainDetail);
+            sharedPreferencesEditor.PutInt(TerrainResolutionPreferencesKey, (int)settingChangedEventArgs.Parameters.TerrainResolution);
+            sharedPreferencesEditor.PutInt(TouchSensitivityPreferencesKey, (int)settingChangedEventArgs.Parameters.TouchSensitivity);
+            sharedPreferencesEditor.PutInt(VoiceVolumePreferencesKey, (int)settingChangedEventArgs.Parameters.VoiceVolume);
+            sharedPreferencesEditor.PutInt(StarScalePreferencesKey, (int)settingChangedEventArgs.Parameters.StarScale);
 
             // Commit writes synchronously, so the values are on disk before the handler returns.
-            SharedPreferencesEditor.Commit();
+            sharedPreferencesEditor.Commit();
          }
       }
 
@@ -72,20 +72,20 @@ namespace PeriluneAndroid
       /// </summary>
       private SettingsParameters LoadSettings()
       {
-         SettingsParameters SettingsParameters = new SettingsParameters();
+         SettingsParameters settingsParameters = new SettingsParameters();
 
-         ISharedPreferences SharedPreferences = PreferenceManager.GetDefaultSharedPreferences(this);
+         ISharedPreferences sharedPreferences = PreferenceManager.GetDefaultSharedPreferences(this);
 
          // A missing key yields the default given here, so a first launch starts with high detail,
          // normal voice volume and star scale One.
-         SettingsParameters.SpacecraftDetail = (SpacecraftDetailSettingsValue)SharedPreferences.GetInt(SpacecraftDetailPreferencesKey, (int)SpacecraftDetailSettingsValue.High);
-         SettingsParameters.TerrainDetail = (TerrainDetailSettingsValue)SharedPreferences.GetInt(TerrainDetailPreferencesKey, (int)TerrainDetailSettingsValue.High);
-         SettingsParameters.TerrainResolution = (TerrainResolutionSettingsValue)SharedPreferences.GetInt(TerrainResolutionPreferencesKey, (int)TerrainResolutionSettingsValue.High);
-         SettingsParameters.TouchSensitivity = (TouchSensitivitySettingsValue)SharedPreferences.GetInt(TouchSensitivityPreferencesKey, (int)TouchSensitivitySettingsValue.High);
-         SettingsParameters.VoiceVolume = (VoiceVolumeSettingsValue)SharedPreferences.GetInt(VoiceVolumePreferencesKey, (int)VoiceVolumeSettingsValue.Normal);
-         SettingsParameters.StarScale = (StarScaleSettingsValue)SharedPreferences.GetInt(StarScalePreferencesKey, (int)StarScaleSettingsValue.One);
+         settingsParameters.SpacecraftDetail = (SpacecraftDetailSettingsValue)sharedPreferences.GetInt(SpacecraftDetailPreferencesKey, (int)SpacecraftDetailSettingsValue.High);
+         settingsParameters.TerrainDetail = (TerrainDetailSettingsValue)sharedPreferences.GetInt(TerrainDetailPreferencesKey, (int)TerrainDetailSettingsValue.High);
+         settingsParameters.TerrainResolution = (TerrainResolutionSettingsValue)sharedPreferences.GetInt(TerrainResolutionPreferencesKey, (int)TerrainResolutionSettingsValue.High);
+         settingsParameters.TouchSensitivity = (TouchSensitivitySettingsValue)sharedPreferences.GetInt(TouchSensitivityPreferencesKey, (int)TouchSensitivitySettingsValue.High);
+         settingsParameters.VoiceVolume = (VoiceVolumeSettingsValue)sharedPreferences.GetInt(VoiceVolumePreferencesKey, (int)VoiceVolumeSettingsValue.Normal);
+         settingsParameters.StarScale = (StarScaleSettingsValue)sharedPreferences.GetInt(StarScalePreferencesKey, (int)StarScaleSettingsValue.One);
 
-         return SettingsParameters;
+         return settingsParameters;
       }
 
       protected override void OnCreate(Bundle bundle)
@@ -95,18 +95,18 @@ namespace PeriluneAndroid
          // The density is passed to the game so sizes can scale with the screen.
          float screenDensity = Resources.DisplayMetrics.Density;
 
-         PeriluneGame PeriluneGame = new PeriluneGame(screenDensity);
+         PeriluneGame periluneGame = new PeriluneGame(screenDensity);
 
          // Settings and handlers are attached before Run so the game sees saved values from its
          // first frame.
-         PeriluneGame.InitialSettingsParameters = this.LoadSettings();
-         PeriluneGame.SettingChangedEvent += this.OnSettingChanged;
-         PeriluneGame.HelpRequestedEvent += this.OnHelpRequested;
+         periluneGame.InitialSettingsParameters = this.LoadSettings();
+         periluneGame.SettingChangedEvent += this.OnSettingChanged;
+         periluneGame.HelpRequestedEvent += this.OnHelpRequested;
 
          // The game's view must be the content view before Run, or nothing is drawn.
-         this.SetContentView((View)PeriluneGame.Services.GetService(typeof(View)));
+         this.SetContentView((View)periluneGame.Services.GetService(typeof(View)));
 
-         PeriluneGame.Run();
+         periluneGame.Run();
       }
    }
 }
