@@ -91,7 +91,7 @@ namespace PeriluneCore.Environment
 			var halfTerrainChunkEdgeLength = _edgeLength / 2;
 			// Spacing between neighbouring vertices: an edge of 1000 with 11 vertices per edge
 			// gives 100.
-			var terrainChunkQuarterSectionLength = _edgeLength / (VerticesPerEdge - 1);
+			var vertexSpacing = _edgeLength / (VerticesPerEdge - 1);
 
 			var bbTerrainChunkMin =
 				new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
@@ -104,8 +104,8 @@ namespace PeriluneCore.Environment
 			{
 				for (var z = 0; z < VerticesPerEdge; z++)
 				{
-					var locationChunkZ = (z * terrainChunkQuarterSectionLength) - halfTerrainChunkEdgeLength;
-					var locationChunkX = (x * terrainChunkQuarterSectionLength) - halfTerrainChunkEdgeLength;
+					var locationChunkZ = (z * vertexSpacing) - halfTerrainChunkEdgeLength;
+					var locationChunkX = (x * vertexSpacing) - halfTerrainChunkEdgeLength;
 
 					// The loop variables are swapped into X and Z so the array ends up row-major
 					// with world X fastest, matching the index layout.

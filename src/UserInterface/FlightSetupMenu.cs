@@ -115,8 +115,8 @@ namespace PeriluneCore.UserInterface
             // The map is square. Its side is the smaller of the height left below the 48-unit
             // header (less 32 units of margin) and half the screen width (less 32). That way it
             // fits in the left half of the screen.
-            float maxWidth = graphicsDevice.Viewport.Bounds.Height - (48 + 32) * _pixelScale;
-            float maxHeight = graphicsDevice.Viewport.Bounds.Width / 2f - 32 * _pixelScale;
+            float maxHeight = graphicsDevice.Viewport.Bounds.Height - (48 + 32) * _pixelScale;
+            float maxWidth = graphicsDevice.Viewport.Bounds.Width / 2f - 32 * _pixelScale;
             _aerialMapSize = Math.Min(maxWidth, maxHeight);
             // The map is centred in the left half, vertically centred in the space below the
             // header.
@@ -154,12 +154,12 @@ namespace PeriluneCore.UserInterface
 
             // The leftover vertical space is halved and the whole fuel/controls block is shifted
             // down by that amount, which centres it. For example, with height 1080, scale 2 and a
-            // 300-pixel block, r = (1080 − 256 − 300) / 2 = 262.
-            int r = (int)((graphicsDevice.Viewport.Bounds.Height - (96 + 32) * _pixelScale - optionRectanglesHeight) / 2);
-            _fuelLevelLabelPosition.Y += r;
-            _controlsLabelPosition.Y += r;
-            _fuelLevelValueRectangle.Y += r;
-            _controlsValueRectangle.Y += r;
+            // 300-pixel block, the shift is (1080 − 256 − 300) / 2 = 262.
+            int pageZeroYAdjustment = (int)((graphicsDevice.Viewport.Bounds.Height - (96 + 32) * _pixelScale - optionRectanglesHeight) / 2);
+            _fuelLevelLabelPosition.Y += pageZeroYAdjustment;
+            _controlsLabelPosition.Y += pageZeroYAdjustment;
+            _fuelLevelValueRectangle.Y += pageZeroYAdjustment;
+            _controlsValueRectangle.Y += pageZeroYAdjustment;
 
             // The second page is laid out from the same starting y as the first, because only one
             // page is drawn at a time.
@@ -185,11 +185,11 @@ namespace PeriluneCore.UserInterface
 
             // The same centring is applied to the height/speed block, which has its own total
             // height.
-            int s = (int)((graphicsDevice.Viewport.Bounds.Height - (96 + 32) * _pixelScale - optionRectanglesHeight) / 2);
-            _heightLabelPosition.Y += s;
-            _speedLabelPosition.Y += s;
-            _heightValueRectangle.Y += s;
-            _speedValueRectangle.Y += s;
+            int pageOneYAdjustment = (int)((graphicsDevice.Viewport.Bounds.Height - (96 + 32) * _pixelScale - optionRectanglesHeight) / 2);
+            _heightLabelPosition.Y += pageOneYAdjustment;
+            _speedLabelPosition.Y += pageOneYAdjustment;
+            _heightValueRectangle.Y += pageOneYAdjustment;
+            _speedValueRectangle.Y += pageOneYAdjustment;
 
             // The keypad is centred together with the entry text drawn below it, so the measured
             // line height is counted into the height used for centring.
@@ -657,9 +657,9 @@ namespace PeriluneCore.UserInterface
                                 // The finger's x position is clamped to the slider, then mapped to
                                 // 500–1500 and snapped to the nearest 100. For example, a drag 37%
                                 // along gives 870, which is stored as 900.
-                                float pH = Globals.Clamp((dragPosition.X - _heightValueRectangle.X) / _heightValueRectangle.Width, 0f, 1f);
-                                float h = 500 + pH * 1000;
-                                Parameters.LanderHeight = (int)(Math.Round(h / 100) * 100);
+                                float heightFraction = Globals.Clamp((dragPosition.X - _heightValueRectangle.X) / _heightValueRectangle.Width, 0f, 1f);
+                                float height = 500 + heightFraction * 1000;
+                                Parameters.LanderHeight = (int)(Math.Round(height / 100) * 100);
                             }
                             break;
 
@@ -668,9 +668,9 @@ namespace PeriluneCore.UserInterface
                             {
                                 // Same mapping as height but over 20–100 in steps of 10. For
                                 // example, 43% along gives 54.4, which is stored as 50.
-                                float pS = Globals.Clamp((dragPosition.X - _speedValueRectangle.X) / _speedValueRectangle.Width, 0f, 1f);
-                                float s = 20 + pS * 80;
-                                Parameters.LanderSpeed = (int)(Math.Round(s / 10) * 10);
+                                float speedFraction = Globals.Clamp((dragPosition.X - _speedValueRectangle.X) / _speedValueRectangle.Width, 0f, 1f);
+                                float speed = 20 + speedFraction * 80;
+                                Parameters.LanderSpeed = (int)(Math.Round(speed / 10) * 10);
                             }
                             break;
 

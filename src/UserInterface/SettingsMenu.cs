@@ -243,37 +243,37 @@ namespace PeriluneCore.UserInterface
                     string value = Parameters.SpacecraftDetail == SpacecraftDetailSettingsValue.Low ? Resources.low : Resources.high;
                     // The value is re-measured each frame and centred horizontally in its row,
                     // because each choice has a different width.
-                    float xValue = (0.75f * _font.MeasureString(value).X) * _pixelScale;
+                    float valueWidth = (0.75f * _font.MeasureString(value).X) * _pixelScale;
                     // Values are drawn in white while labels use TextColour, which sets the
                     // tappable values apart.
-                    spriteBatch.DrawString(_font, value, new Vector2(_spacecraftDetailValueRectangle.X + ((_spacecraftDetailValueRectangle.Width - xValue) / 2), _spacecraftDetailValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
+                    spriteBatch.DrawString(_font, value, new Vector2(_spacecraftDetailValueRectangle.X + ((_spacecraftDetailValueRectangle.Width - valueWidth) / 2), _spacecraftDetailValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.DrawString(_font, $"{Resources.terrainDetail}:", _terrainDetailLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     value = Parameters.TerrainDetail == TerrainDetailSettingsValue.Low ? Resources.low : Parameters.TerrainDetail == TerrainDetailSettingsValue.Medium ? Resources.medium : Resources.high;
-                    xValue = (0.75f * _font.MeasureString(value).X) * _pixelScale;
-                    spriteBatch.DrawString(_font, value, new Vector2(_terrainDetailValueRectangle.X + ((_terrainDetailValueRectangle.Width - xValue) / 2), _terrainDetailValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
+                    valueWidth = (0.75f * _font.MeasureString(value).X) * _pixelScale;
+                    spriteBatch.DrawString(_font, value, new Vector2(_terrainDetailValueRectangle.X + ((_terrainDetailValueRectangle.Width - valueWidth) / 2), _terrainDetailValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     break;
                 case 1:
                     spriteBatch.Draw(IconsTexture, new Vector2(_pageBackRectangle.X + (8 * _pixelScale), _pageBackRectangle.Y + (8 * _pixelScale)), new Rectangle(64, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.Draw(IconsTexture, new Vector2(_pageForwardRectangle.X + (8 * _pixelScale), _pageForwardRectangle.Y + (8 * _pixelScale)), new Rectangle(96, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.DrawString(_font, $"{Resources.terrainResolution}:", _terrainResolutionLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     value = Parameters.TerrainResolution == TerrainResolutionSettingsValue.Low ? Resources.low : Parameters.TerrainResolution == TerrainResolutionSettingsValue.Medium ? Resources.medium : Resources.high;
-                    xValue = (0.75f * _font.MeasureString(value).X) * _pixelScale;
-                    spriteBatch.DrawString(_font, value, new Vector2(_terrainResolutionValueRectangle.X + ((_terrainResolutionValueRectangle.Width - xValue) / 2), _terrainResolutionValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
+                    valueWidth = (0.75f * _font.MeasureString(value).X) * _pixelScale;
+                    spriteBatch.DrawString(_font, value, new Vector2(_terrainResolutionValueRectangle.X + ((_terrainResolutionValueRectangle.Width - valueWidth) / 2), _terrainResolutionValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.DrawString(_font, $"{Resources.touchSensitivity}:", _touchSensitivityLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     value = Parameters.TouchSensitivity == TouchSensitivitySettingsValue.Low ? Resources.low : Parameters.TouchSensitivity == TouchSensitivitySettingsValue.Medium ? Resources.medium : Resources.high;
-                    xValue = (0.75f * _font.MeasureString(value).X) * _pixelScale;
-                    spriteBatch.DrawString(_font, value, new Vector2(_touchSensitivityValueRectangle.X + ((_touchSensitivityValueRectangle.Width - xValue) / 2), _touchSensitivityValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
+                    valueWidth = (0.75f * _font.MeasureString(value).X) * _pixelScale;
+                    spriteBatch.DrawString(_font, value, new Vector2(_touchSensitivityValueRectangle.X + ((_touchSensitivityValueRectangle.Width - valueWidth) / 2), _touchSensitivityValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     break;
                 case 2:
                     spriteBatch.Draw(IconsTexture, new Vector2(_pageBackRectangle.X + (8 * _pixelScale), _pageBackRectangle.Y + (8 * _pixelScale)), new Rectangle(64, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.DrawString(_font, $"{Resources.voiceVolume}:", _voiceVolumeLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     value = Parameters.VoiceVolume == VoiceVolumeSettingsValue.Off ? Resources.noVoice : Parameters.VoiceVolume == VoiceVolumeSettingsValue.Low ? Resources.low : Resources.normal;
-                    xValue = (0.75f * _font.MeasureString(value).X) * _pixelScale;
-                    spriteBatch.DrawString(_font, value, new Vector2(_voiceVolumeValueRectangle.X + ((_voiceVolumeValueRectangle.Width - xValue) / 2), _voiceVolumeValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
+                    valueWidth = (0.75f * _font.MeasureString(value).X) * _pixelScale;
+                    spriteBatch.DrawString(_font, value, new Vector2(_voiceVolumeValueRectangle.X + ((_voiceVolumeValueRectangle.Width - valueWidth) / 2), _voiceVolumeValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.DrawString(_font, $"{Resources.starScale}:", _starScaleLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     value = Parameters.StarScale == StarScaleSettingsValue.Zero ? $"{ZeroTimes} ({Resources.noStars})" : Parameters.StarScale == StarScaleSettingsValue.One ? OneTimes : Parameters.StarScale == StarScaleSettingsValue.Two ? TwoTimes : Parameters.StarScale == StarScaleSettingsValue.Three ? ThreeTimes : FourTimes;
-                    xValue = (0.75f * _font.MeasureString(value).X) * _pixelScale;
-                    spriteBatch.DrawString(_font, value, new Vector2(_starScaleValueRectangle.X + ((_starScaleValueRectangle.Width - xValue) / 2), _starScaleValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
+                    valueWidth = (0.75f * _font.MeasureString(value).X) * _pixelScale;
+                    spriteBatch.DrawString(_font, value, new Vector2(_starScaleValueRectangle.X + ((_starScaleValueRectangle.Width - valueWidth) / 2), _starScaleValueRectangle.Y), Color.White, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     break;
             }
         }
