@@ -677,7 +677,7 @@ public class PeriluneGame : Game
         if (_lander.State.RcsThrustPercents[0] < 0)
         {
             rcsTotalThrustPercents.Add(RCSThrusterUsage.RightYaw,
-                (float)Math.Abs(_lander.State.RcsThrustPercents[0]));
+                Math.Abs(_lander.State.RcsThrustPercents[0]));
         }
         else if (_lander.State.RcsThrustPercents[0] > 0)
         {
@@ -687,7 +687,7 @@ public class PeriluneGame : Game
         if (_lander.State.RcsThrustPercents[1] < 0)
         {
             rcsTotalThrustPercents.Add(RCSThrusterUsage.ForwardPitch,
-                (float)Math.Abs(_lander.State.RcsThrustPercents[1]));
+                Math.Abs(_lander.State.RcsThrustPercents[1]));
         }
         else if (_lander.State.RcsThrustPercents[1] > 0)
         {
@@ -697,7 +697,7 @@ public class PeriluneGame : Game
         if (_lander.State.RcsThrustPercents[2] < 0)
         {
             rcsTotalThrustPercents.Add(RCSThrusterUsage.LeftRoll,
-                (float)Math.Abs(_lander.State.RcsThrustPercents[2]));
+                Math.Abs(_lander.State.RcsThrustPercents[2]));
         }
         else if (_lander.State.RcsThrustPercents[2] > 0)
         {

@@ -197,9 +197,7 @@ namespace PeriluneCore.Environment
 					continue;
 				}
 
-				var targetHeight = gridSquare.GetTriangleHeight(p);
-
-				return targetHeight;
+				return gridSquare.GetTriangleHeight(p);
 			}
 
 			return null;

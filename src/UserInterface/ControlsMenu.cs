@@ -148,13 +148,13 @@ namespace PeriluneCore.UserInterface
             // Back sits just left of centre and forward starts at centre, so the pair is centred
             // horizontally along the bottom edge.
             _replayBackRectangle = new Rectangle((int)(graphicsDevice.Viewport.Bounds.Width / 2f - 48 * _pixelScale), (int)(graphicsDevice.Viewport.Bounds.Height - 48 * _pixelScale), (int)(48 * _pixelScale), (int)(48 * _pixelScale));
-            _replayForwardRectangle = new Rectangle((int)(graphicsDevice.Viewport.Bounds.Width / 2), (int)(graphicsDevice.Viewport.Bounds.Height - 48 * _pixelScale), (int)(48 * _pixelScale), (int)(48 * _pixelScale));
+            _replayForwardRectangle = new Rectangle(graphicsDevice.Viewport.Bounds.Width / 2, (int)(graphicsDevice.Viewport.Bounds.Height - 48 * _pixelScale), (int)(48 * _pixelScale), (int)(48 * _pixelScale));
             _rudderThrottleNeutralPosition = new Vector2(80 * _pixelScale, graphicsDevice.Viewport.Bounds.Height - 80 * _pixelScale);
             _stickNeutralPosition = new Vector2(graphicsDevice.Viewport.Bounds.Width - 80 * _pixelScale, graphicsDevice.Viewport.Bounds.Height - 80 * _pixelScale);
             _zoomPadRectangleWithStick = new Rectangle((int)(graphicsDevice.Viewport.Bounds.Width - 48 * _pixelScale), (int)(96 * _pixelScale), (int)(48 * _pixelScale), (int)(graphicsDevice.Viewport.Bounds.Height - 96 * _pixelScale - 160 * _pixelScale));
             _zoomPadRectangleWithoutStick = new Rectangle((int)(graphicsDevice.Viewport.Bounds.Width - 48 * _pixelScale), (int)(96 * _pixelScale), (int)(48 * _pixelScale), (int)(graphicsDevice.Viewport.Bounds.Height - 96 * _pixelScale));
-            _freeFlightCameraLeftStickRectangle = new Rectangle(0, 0, (int)(graphicsDevice.Viewport.Bounds.Width / 2), graphicsDevice.Viewport.Bounds.Height);
-            _freeFlightCameraRightStickRectangle = new Rectangle((int)(graphicsDevice.Viewport.Bounds.Width / 2), 0, (int)(graphicsDevice.Viewport.Bounds.Width / 2), graphicsDevice.Viewport.Bounds.Height);
+            _freeFlightCameraLeftStickRectangle = new Rectangle(0, 0, graphicsDevice.Viewport.Bounds.Width / 2, graphicsDevice.Viewport.Bounds.Height);
+            _freeFlightCameraRightStickRectangle = new Rectangle(graphicsDevice.Viewport.Bounds.Width / 2, 0, graphicsDevice.Viewport.Bounds.Width / 2, graphicsDevice.Viewport.Bounds.Height);
 
             TextColour = textColour;
             IconsTexture = iconsTexture;

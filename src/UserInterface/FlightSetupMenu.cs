@@ -139,7 +139,7 @@ namespace PeriluneCore.UserInterface
             // The strings are measured together to get one line height that fits whichever value
             // is shown. Only Y is used.
             int fuelLevelValueRectangleHeight = (int)(0.75f * _font.MeasureString($"{Resources.unlimited}{Resources.medium}{Resources.low}").Y * _pixelScale);
-            _fuelLevelValueRectangle = new Rectangle((int)(labelRectanglesX), (int)(labelRectanglesY), (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 32 * _pixelScale), fuelLevelValueRectangleHeight);
+            _fuelLevelValueRectangle = new Rectangle(labelRectanglesX, labelRectanglesY, (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 32 * _pixelScale), fuelLevelValueRectangleHeight);
             labelRectanglesY += (int)(fuelLevelValueRectangleHeight + 16 * _pixelScale);
             optionRectanglesHeight += (int)(fuelLevelValueRectangleHeight + 16 * _pixelScale);
 
@@ -149,7 +149,7 @@ namespace PeriluneCore.UserInterface
             optionRectanglesHeight += (int)(controlsLabelSize.Y);
 
             int controlsValueRectangleHeight = (int)(0.75f * _font.MeasureString($"{Resources.easy}{Resources.advanced}").Y * _pixelScale);
-            _controlsValueRectangle = new Rectangle((int)(labelRectanglesX), (int)(labelRectanglesY), (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 32 * _pixelScale), controlsValueRectangleHeight);
+            _controlsValueRectangle = new Rectangle(labelRectanglesX, labelRectanglesY, (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 32 * _pixelScale), controlsValueRectangleHeight);
             optionRectanglesHeight += controlsValueRectangleHeight;
 
             // The leftover vertical space is halved and the whole fuel/controls block is shifted
@@ -171,7 +171,7 @@ namespace PeriluneCore.UserInterface
             labelRectanglesY += (int)(heightLabelSize.Y);
             optionRectanglesHeight += (int)(heightLabelSize.Y);
 
-            _heightValueRectangle = new Rectangle((int)(labelRectanglesX), (int)(labelRectanglesY), (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 48 * _pixelScale), (int)(32 * _pixelScale));
+            _heightValueRectangle = new Rectangle(labelRectanglesX, labelRectanglesY, (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 48 * _pixelScale), (int)(32 * _pixelScale));
             labelRectanglesY += (int)(32 * _pixelScale + 16 * _pixelScale);
             optionRectanglesHeight += (int)(32 * _pixelScale + 16 * _pixelScale);
 
@@ -180,7 +180,7 @@ namespace PeriluneCore.UserInterface
             labelRectanglesY += (int)(speedLabelSize.Y);
             optionRectanglesHeight += (int)(speedLabelSize.Y);
 
-            _speedValueRectangle = new Rectangle((int)(labelRectanglesX), (int)(labelRectanglesY), (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 48 * _pixelScale), (int)(32 * _pixelScale));
+            _speedValueRectangle = new Rectangle(labelRectanglesX, labelRectanglesY, (int)(graphicsDevice.Viewport.Bounds.Width / 2f - 48 * _pixelScale), (int)(32 * _pixelScale));
             optionRectanglesHeight += (int)(32 * _pixelScale);
 
             // The same centring is applied to the height/speed block, which has its own total
@@ -235,30 +235,30 @@ namespace PeriluneCore.UserInterface
         {
             // Icon source rectangles are in texture pixels on a 32-unit grid. The +8 offset
             // centres a 32-unit icon in its 48-unit button.
-            spriteBatch.Draw(IconsTexture, new Vector2(_backRectangle.X + 8 * _pixelScale, _backRectangle.Y + 8 * _pixelScale), new Rectangle(0, 0, (int)32, (int)32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(IconsTexture, new Vector2(_landingSiteRectangle.X + 8 * _pixelScale, _landingSiteRectangle.Y + 8 * _pixelScale), new Rectangle(96, 64, (int)32, (int)32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(IconsTexture, new Vector2(_randomiseRectangle.X + 8 * _pixelScale, _randomiseRectangle.Y + 8 * _pixelScale), new Rectangle(128, 64, (int)32, (int)32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
-            spriteBatch.Draw(IconsTexture, new Vector2(_beginFlightRectangle.X + 8 * _pixelScale, _beginFlightRectangle.Y + 8 * _pixelScale), new Rectangle(32, 0, (int)32, (int)32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, new Vector2(_backRectangle.X + 8 * _pixelScale, _backRectangle.Y + 8 * _pixelScale), new Rectangle(0, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, new Vector2(_landingSiteRectangle.X + 8 * _pixelScale, _landingSiteRectangle.Y + 8 * _pixelScale), new Rectangle(96, 64, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, new Vector2(_randomiseRectangle.X + 8 * _pixelScale, _randomiseRectangle.Y + 8 * _pixelScale), new Rectangle(128, 64, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, new Vector2(_beginFlightRectangle.X + 8 * _pixelScale, _beginFlightRectangle.Y + 8 * _pixelScale), new Rectangle(32, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
 
             // The origin and the divisor assume a 512 × 512 map texture, which gets centred on
             // _aerialMapPosition and scaled to _aerialMapSize.
             spriteBatch.Draw(AerialMapTexture, _aerialMapPosition, null, Color.White, 0, new Vector2(512 / 2f, 512 / 2f), _aerialMapSize / 512, SpriteEffects.None, 0);
-            spriteBatch.Draw(IconsTexture, new Vector2(_targetEnabledRectangle.X + 8 * _pixelScale, _targetEnabledRectangle.Y + 8 * _pixelScale), new Rectangle(Parameters.TargetEnabled ? 224 : 256, 64, (int)32, (int)32), Color.White, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, new Vector2(_targetEnabledRectangle.X + 8 * _pixelScale, _targetEnabledRectangle.Y + 8 * _pixelScale), new Rectangle(Parameters.TargetEnabled ? 224 : 256, 64, 32, 32), Color.White, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
 
             // The sun is placed at the map rim, inset by half its 32-unit icon. The stored
             // position is reused by RegisterPress and RegisterDrag.
             _aerialMapSunPosition = _aerialMapPosition + new Vector2((float)Math.Sin(Parameters.SunAzimuthAngle), (float)Math.Cos(Parameters.SunAzimuthAngle)) * (_aerialMapSize / 2f - 16 * _pixelScale);
-            spriteBatch.Draw(IconsTexture, _aerialMapSunPosition, new Rectangle(32, 64, (int)32, (int)32), Color.White, 0, new Vector2(16, 16), _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, _aerialMapSunPosition, new Rectangle(32, 64, 32, 32), Color.White, 0, new Vector2(16, 16), _pixelScale, SpriteEffects.None, 0);
 
             // The lander is placed at a quarter of the map size from the centre, halfway to the
             // rim.
             _aerialMapLanderPosition = _aerialMapPosition + new Vector2((float)Math.Sin(Parameters.LanderAzimuthAngle), (float)Math.Cos(Parameters.LanderAzimuthAngle)) * (_aerialMapSize / 4f);
-            spriteBatch.Draw(IconsTexture, _aerialMapLanderPosition, new Rectangle(0, 64, (int)32, (int)32), Color.White, 0, new Vector2(16, 16), _pixelScale, SpriteEffects.None, 0);
+            spriteBatch.Draw(IconsTexture, _aerialMapLanderPosition, new Rectangle(0, 64, 32, 32), Color.White, 0, new Vector2(16, 16), _pixelScale, SpriteEffects.None, 0);
 
             switch (_selectedPage)
             {
                 case 0:
-                    spriteBatch.Draw(IconsTexture, new Vector2(_pageForwardRectangle.X + 8 * _pixelScale, _pageForwardRectangle.Y + 8 * _pixelScale), new Rectangle(96, 0, (int)32, (int)32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+                    spriteBatch.Draw(IconsTexture, new Vector2(_pageForwardRectangle.X + 8 * _pixelScale, _pageForwardRectangle.Y + 8 * _pixelScale), new Rectangle(96, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
 
                     spriteBatch.DrawString(_font, $"{Resources.fuelLevel}:", _fuelLevelLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     string fuelLevelValue = Parameters.FuelLevelMode == FuelLevelMode.Unlimited ? Resources.unlimited : Parameters.FuelLevelMode == FuelLevelMode.Medium ? Resources.medium : Resources.low;
@@ -273,7 +273,7 @@ namespace PeriluneCore.UserInterface
                     break;
 
                 case 1:
-                    spriteBatch.Draw(IconsTexture, new Vector2(_pageBackRectangle.X + 8 * _pixelScale, _pageBackRectangle.Y + 8 * _pixelScale), new Rectangle(64, 0, (int)32, (int)32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
+                    spriteBatch.Draw(IconsTexture, new Vector2(_pageBackRectangle.X + 8 * _pixelScale, _pageBackRectangle.Y + 8 * _pixelScale), new Rectangle(64, 0, 32, 32), TextColour, 0, Vector2.Zero, _pixelScale, SpriteEffects.None, 0);
 
                     // The handle position is kept for hit-testing in RegisterPress. The fraction
                     // (height − 500) / 1000 is the inverse of the drag mapping, so 1000 sits at
@@ -281,14 +281,14 @@ namespace PeriluneCore.UserInterface
                     _sliderHeightHandlePosition = new Vector2(_heightValueRectangle.X + ((Parameters.LanderHeight - 500) / 1000f) * _heightValueRectangle.Width, _heightValueRectangle.Y + _heightValueRectangle.Height / 2f);
                     spriteBatch.DrawString(_font, $"{Resources.height}:", _heightLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.Draw(_sliderLineTexture, new Rectangle(_heightValueRectangle.X, (int)(_heightValueRectangle.Y + _heightValueRectangle.Height / 2f), _heightValueRectangle.Width, (int)(2 * _pixelScale)), null, Color.White, 0, new Vector2(0f, 0.5f), SpriteEffects.None, 0);
-                    spriteBatch.Draw(IconsTexture, _sliderHeightHandlePosition, new Rectangle(64, 64, (int)32, (int)32), Color.White, 0, new Vector2(16, 16), 0.5f * _pixelScale, SpriteEffects.None, 0);
+                    spriteBatch.Draw(IconsTexture, _sliderHeightHandlePosition, new Rectangle(64, 64, 32, 32), Color.White, 0, new Vector2(16, 16), 0.5f * _pixelScale, SpriteEffects.None, 0);
 
                     // (speed − 20) / 80 inverts the speed drag mapping, so the default of 50 sits
                     // 37.5% along the slider.
                     _sliderSpeedHandlePosition = new Vector2(_speedValueRectangle.X + ((Parameters.LanderSpeed - 20) / 80f) * _speedValueRectangle.Width, _speedValueRectangle.Y + _speedValueRectangle.Height / 2f);
                     spriteBatch.DrawString(_font, $"{Resources.speed}:", _speedLabelPosition, TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);
                     spriteBatch.Draw(_sliderLineTexture, new Rectangle(_speedValueRectangle.X, (int)(_speedValueRectangle.Y + _speedValueRectangle.Height / 2f), _speedValueRectangle.Width, (int)(2 * _pixelScale)), null, Color.White, 0, new Vector2(0f, 0.5f), SpriteEffects.None, 0);
-                    spriteBatch.Draw(IconsTexture, _sliderSpeedHandlePosition, new Rectangle(64, 64, (int)32, (int)32), Color.White, 0, new Vector2(16, 16), 0.5f * _pixelScale, SpriteEffects.None, 0);
+                    spriteBatch.Draw(IconsTexture, _sliderSpeedHandlePosition, new Rectangle(64, 64, 32, 32), Color.White, 0, new Vector2(16, 16), 0.5f * _pixelScale, SpriteEffects.None, 0);
 
                     break;
 
@@ -301,7 +301,7 @@ namespace PeriluneCore.UserInterface
             if (_landingSiteKeyboardActive)
             {
                 spriteBatch.Draw(_onScreenKeyboardBackgroundTexture, new Rectangle(0, 0, (int)_screenDimensions.X, (int)_screenDimensions.Y), Color.White);
-                spriteBatch.Draw(IconsTexture, _landingSiteKeyboardRectangle, new Rectangle(0, 128, (int)160, (int)96), Color.White);
+                spriteBatch.Draw(IconsTexture, _landingSiteKeyboardRectangle, new Rectangle(0, 128, 160, 96), Color.White);
 
                 float landingSiteKeyboardInputStringWidth = 0.75f * _font.MeasureString(_landingSiteKeyboardInputString).X * _pixelScale;
                 spriteBatch.DrawString(_font, _landingSiteKeyboardInputString, new Vector2((_screenDimensions.X - landingSiteKeyboardInputStringWidth) / 2f, _landingSiteKeyboardRectangle.Bottom + 16 * _pixelScale), TextColour, 0, Vector2.Zero, 0.75f * _pixelScale, SpriteEffects.None, 0);

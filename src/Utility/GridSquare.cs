@@ -36,7 +36,7 @@ namespace PeriluneCore.Utility
 
             if(triangle1Height != null)
             {
-               nullableHeight = (float)triangle1Height;
+               nullableHeight = triangle1Height;
             }
             else
             {
@@ -44,7 +44,7 @@ namespace PeriluneCore.Utility
 
                if(triangle2Height != null)
                {
-                  nullableHeight = (float)triangle2Height;
+                  nullableHeight = triangle2Height;
                }
             }
 
