@@ -1525,7 +1525,7 @@ public class PeriluneGame : Game
         _lander.State.AngularVelocity = Vector3.Zero;
         _lander.State.EngineThrustPercent = 50;
         // Three RCS axes (yaw, pitch, roll), each a signed percentage from −100 to 100.
-        _lander.State.RcsThrustPercents = new sbyte[3];
+        _lander.State.RcsThrustPercents = new sbyte[(int)RCSThrusterAxis.NumberOfAxis];
         _lander.State.FuelPercent = 100;
         _lander.State.RcsFuelPercent = 100;
         _lander.State.RadioAltitude = 0;
@@ -1914,7 +1914,7 @@ public class PeriluneGame : Game
                             // Moving this earlier would hide every crossing.
                             _landerPreviousFuelPercent = _lander.State.FuelPercent;
                             _landerPreviousRadioAltitude = _lander.State.RadioAltitude;
-                            sbyte[] targetRcsThrusterStates = new sbyte[3];
+                            sbyte[] targetRcsThrusterStates = new sbyte[(int)RCSThrusterAxis.NumberOfAxis];
                             if (!_registeredSuccessfulLanding)
                             {
                                 switch (_controlsMenu.RudderThrottleQuadrant)
@@ -1969,9 +1969,9 @@ public class PeriluneGame : Game
                             // RCS thrust ramps at 1000 percentage points per second. At 16 ms per
                             // frame that is 16 points, so full thrust is reached in about six
                             // frames.
-                            float elapsedTimeScaledRateOfChange = 1000 * _simTimeDelta;
-                            sbyte[] newRcsThrusterStates = new sbyte[3];
-                            for (int axisIndex = 0; axisIndex < 3; axisIndex++)
+                            float elapsedTimeScaledRateOfChange = RCSThruster.AttackRate * _simTimeDelta;
+                            sbyte[] newRcsThrusterStates = new sbyte[(int)RCSThrusterAxis.NumberOfAxis];
+                            for (int axisIndex = 0; axisIndex < (int)RCSThrusterAxis.NumberOfAxis; axisIndex++)
                             {
                                 // An axis that is already zero with no target stays zero, because
                                 // newRcsThrusterStates starts zeroed.
@@ -2036,7 +2036,7 @@ public class PeriluneGame : Game
                                 // Frames are grouped into keyframes of up to 600 frames each. Each
                                 // keyframe stores a full state, so replay stepping can jump
                                 // straight to it.
-                                if (lastKeyframe.Frames.Count < 600)
+                                if (lastKeyframe.Frames.Count < ReplayData.FramesPerKeyframe)
                                 {
                                     lastKeyframe.Frames.Add(new Frame(_simTimeDelta, _lander.State));
                                 }
@@ -2145,7 +2145,7 @@ public class PeriluneGame : Game
 
                 if (_lander.State.RcsFuelPercent == 0)
                 {
-                    _lander.State.RcsThrustPercents = new sbyte[3];
+                    _lander.State.RcsThrustPercents = new sbyte[(int)RCSThrusterAxis.NumberOfAxis];
                 }
 
                 // With FuelLevelMode Unlimited, no fuel is consumed and the fuel readouts are hidden.

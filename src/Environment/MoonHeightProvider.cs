@@ -8,8 +8,7 @@ namespace PeriluneCore.Environment
 	{
 		private const float HeightScale = 200.0f;
 		/// <summary>
-		/// Shifts every noise lookup by 2500 in X and Z; GetHeight also uses it as the world edge
-		/// radius.
+		/// Shifts every noise lookup by 2500 in X and Z.
 		/// </summary>
 		private const float HeightLookupOffset = 2500.0f;
 
@@ -92,7 +91,7 @@ namespace PeriluneCore.Environment
 			// Edge fade factor is (2500 - distance) / 200: full height at 2300, half-way at 2400,
 			// zero at 2500.
 			var fadedHeight = Globals.CosineInterpolate(0.0f, originalHeight,
-				(HeightLookupOffset - lateralDistanceFromOrigin) / HeightScale);
+				(EdgeHeightFadeEnd - lateralDistanceFromOrigin) / (EdgeHeightFadeEnd - EdgeHeightFadeBegin));
 
 			if (LandingSitePosition != null)
 			{
